@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Controls.RichTextBoxUI;
 
 namespace BravoLin.Views.UserControls
 {

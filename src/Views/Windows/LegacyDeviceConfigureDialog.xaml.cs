@@ -1,0 +1,9 @@
+namespace BravoLin.Views.Windows;
+
+public partial class LegacyDeviceConfigureDialog
+{
+    public LegacyDeviceConfigureDialog()
+    {
+        InitializeComponent();
+    }
+}
