@@ -35,11 +35,16 @@ namespace BravoLin.Services
         }
      
 
+        /// <summary>
+        /// Where SendUdpPacket sends: the broadcast address unless set.
+        /// </summary>
+        public IPAddress BroadcastAddress { get; set; } = IPAddress.Broadcast;
+
         public void SendUdpPacket(Byte[] packet)
         {
             udpClient.Send(packet,
                            packet.Length,
-                           new IPEndPoint(IPAddress.Broadcast, localPortNumber));
+                           new IPEndPoint(BroadcastAddress, localPortNumber));
       
             // Receiving waits on this flag, because UdpClient.Receive needs the socket to be
             // bound, and the first Send binds it.
