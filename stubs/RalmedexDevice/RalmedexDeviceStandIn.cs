@@ -72,12 +72,7 @@ public sealed class RalmedexDeviceStandIn : IDisposable
     {
         lock (devices)
         {
-            bool isPoll;
-            if (port == LegacyPort)
-            {
-                isPoll = message.Length == 192 && message[0] == 0x05 && message[1] == 0x01;
-            }
-            else
+            if (port == StandardPort)
             {
                 if (message.Length < 13 || message[0] != 1 ||
                     BitConverter.ToUInt32(message, 5) != EncodeSignatureKey(BitConverter.ToUInt32(message, 1)))
@@ -86,17 +81,25 @@ public sealed class RalmedexDeviceStandIn : IDisposable
                 }
 
                 uint messageType = BitConverter.ToUInt32(message, 9);
-                isPoll = messageType == 1;
-                foreach (StandardDeviceState device in devices.OfType<StandardDeviceState>())
+                if (messageType != 1)
                 {
-                    if (!isPoll && message.Length >= 19 && message.AsSpan(13, 6).SequenceEqual(device.MacAddress.GetAddressBytes()))
+                    foreach (StandardDeviceState device in devices.OfType<StandardDeviceState>())
                     {
-                        device.Obey(messageType, message);
+                        if (message.Length >= 19 && message.AsSpan(13, 6).SequenceEqual(device.MacAddress.GetAddressBytes()))
+                        {
+                            device.Obey(messageType, message);
+                        }
                     }
+
+                    return [];
                 }
             }
+            else if (message.Length != 192 || message[0] != 0x05 || message[1] != 0x01)
+            {
+                return [];
+            }
 
-            return isPoll ? devices.Where(d => d.Port == port).Select(d => d.Answer()).ToList() : [];
+            return devices.Where(d => d.Port == port).Select(d => d.Answer()).ToList();
         }
     }
 }
