@@ -270,7 +270,11 @@ namespace BravoLin.Models
         /// </summary>
         private void NewConnectionRecencyTimerCallback(Object? state)
         {
-            this.ConnectionRecency = ConnectionRecencyEnum.None;
+            // Only New ends here; a Lost set by the no-response timer stays.
+            if (this.ConnectionRecency == ConnectionRecencyEnum.New)
+            {
+                this.ConnectionRecency = ConnectionRecencyEnum.None;
+            }
         }
 
         /// <summary>

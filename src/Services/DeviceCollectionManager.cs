@@ -103,11 +103,18 @@ namespace BravoLin.Services
             {
                 while (true)
                 {
-                    // Ask all devices on the network to respond so we know exactly who/what they are.
-                    if (AutoScanIsEnabled)
+                    try
                     {
-                        this.StandardDiscoverClient.SendDiscoveryPollMessage();
-                        this.LegacyToolboxDiscoverClient.SendDiscoveryPollMessage();
+                        // Ask all devices on the network to respond so we know exactly who/what they are.
+                        if (AutoScanIsEnabled)
+                        {
+                            this.StandardDiscoverClient.SendDiscoveryPollMessage();
+                            this.LegacyToolboxDiscoverClient.SendDiscoveryPollMessage();
+                        }
+                    }
+                    catch (System.Exception)
+                    {
+                        // A failed send, such as a socket error, skips this poll only.
                     }
 
                     // Check for new or lost devices.
@@ -121,8 +128,8 @@ namespace BravoLin.Services
             }
             catch (System.Exception)
             {
-                // Any exception ends the loop for good, after which no more polls are sent and no
-                // lost devices are removed.
+                // An exception from RefreshCollection ends the loop for good, after which no more
+                // polls are sent and no lost devices are removed.
                 return;
             }
         }

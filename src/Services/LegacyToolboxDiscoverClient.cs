@@ -1,6 +1,7 @@
 using BravoLin.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -101,7 +102,7 @@ namespace BravoLin.Services
                                 string firmwareVersion = firmwareStringAsString.Substring(1, 4);
                                 try
                                 {
-                                    if (Convert.ToDouble(firmwareVersion) >= 6.14)
+                                    if (Convert.ToDouble(firmwareVersion, CultureInfo.InvariantCulture) >= 6.14)
                                     {
                                         combinedFirmwareIsSupported = true;
                                     }

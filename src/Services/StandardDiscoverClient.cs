@@ -151,8 +151,8 @@ namespace BravoLin.Services
             StandardDevice? standardDevice = null;
             Boolean responseIsRecognised = false;
 
-            // Firstly, just check if there's basically enough bytes to make this at least ONE message:
-            if (response.Length >= 10)
+            // Firstly, just check if there's basically enough bytes to make this at least ONE message header:
+            if (response.Length >= 13)
             {
                 // 1 byte  = protocol version   (Assume = 1)
                 // 4 bytes = signature key

@@ -56,7 +56,8 @@ namespace BravoLin.Services
                 }
                 catch (Exception)
                 {
-
+                    // The batch is dropped, so a failing subscriber doesn't repeat it endlessly.
+                    generateTestResponses = false;
                 }
             }
         }

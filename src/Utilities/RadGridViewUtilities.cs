@@ -52,7 +52,7 @@ namespace BravoLin.Utilities
                     // This may occasionally fail due to threading COM exceptions. This is a known issue. 
                     // The workaround is to try to acquire the clipboard again after a very short delay.
                     // https://stackoverflow.com/questions/7097613/clipboard-setdataobject-fail-from-multithread-operation#
-                    System.Threading.Thread.Sleep(0);
+                    System.Threading.Thread.Sleep(100);
                     // A second failure is swallowed, so the copy can silently not happen.
                     try
                     {

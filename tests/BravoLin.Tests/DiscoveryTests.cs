@@ -2,6 +2,7 @@ using BravoLin.Models;
 using BravoLin.Services;
 using BravoLin.Utilities;
 using RalmedexDevice;
+using System.Globalization;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -113,6 +114,35 @@ public class DiscoveryTests
         Assert.True(device.IsRalmedexIotGatewayOrConverter);
         Assert.True(SpinWait.SpinUntil(() => legacyClient.IgnoredResponsesCount >= 1 && legacyClient.UnrecognisedResponsesCount >= 1, 3000));
         Assert.Equal(0u, legacyClient.ErroneousResponsesCount);
+    }
+
+    [Fact]
+    public void OldFirmwareVersionIsReadWithADecimalPointWhateverTheCulture()
+    {
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        using RalmedexDeviceStandIn standIn = new RalmedexDeviceStandIn(IPAddress.Loopback,
+            new LegacyDeviceState { ResponseType = 1, SerialNumber = "OLD", FirmwareString = "V6.10", MacAddress = PhysicalAddress.Parse("00-11-22-33-44-61") },
+            new LegacyDeviceState { ResponseType = 1, SerialNumber = "NEWER", FirmwareString = "V6.20", MacAddress = PhysicalAddress.Parse("00-11-22-33-44-62") });
+        DeviceCollectionManager manager = StartManager();
+
+        Device[] devices = WaitForDevices(manager, 2, d => true);
+
+        Assert.False(devices.Single(d => d.CompositeName == "OLD").HasEmbeddedWebPage);
+        Assert.True(devices.Single(d => d.CompositeName == "NEWER").HasEmbeddedWebPage);
+    }
+
+    [Fact]
+    public void PollingGoesOnAfterASendFails()
+    {
+        standardClient.BroadcastAddress = IPAddress.IPv6Loopback;
+        using RalmedexDeviceStandIn standIn = new RalmedexDeviceStandIn(IPAddress.Loopback, StandardDevice(0x01, ThisPcIpAddress));
+        DeviceCollectionManager manager = StartManager();
+        Thread.Sleep(4500);
+        Assert.Equal(0u, standardClient.MessagesSentCount);
+
+        standardClient.BroadcastAddress = IPAddress.Loopback;
+
+        Assert.Single(WaitForDevices(manager, 1, d => true));
     }
 
     [Fact]

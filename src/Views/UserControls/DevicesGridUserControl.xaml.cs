@@ -80,6 +80,7 @@ namespace BravoLin.Views.UserControls
                 {
                     legacyDeviceConfigDialog = new LegacyDeviceConfigureDialog();
                 }
+                legacyDeviceConfigDialog.DataContext = device;
 
                 _ = legacyDeviceConfigDialog.ShowDialog();
             }

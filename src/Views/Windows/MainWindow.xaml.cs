@@ -53,6 +53,6 @@ public partial class MainWindow
     private void LogoImage_MouseDown(object sender, MouseButtonEventArgs e)
     {
         // A click on the logo switches on debug mode.
-        viewModel.EnterDebugMode();
+        viewModel?.EnterDebugMode();
     }
 }
