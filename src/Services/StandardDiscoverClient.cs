@@ -200,30 +200,30 @@ namespace BravoLin.Services
                               
                                 // Model number block is bytes 61 to 92 (32 bytes); short name 93
                                 // to 124 (32); description 125 to 188 (64).
-                                Int32 volatileMessageBlockIndex = 61;       // Each string block starts at a fixed offset and ends at its null terminator or at the end of the block.
-                                for (; response[volatileMessageBlockIndex] != 0 && volatileMessageBlockIndex <= 92; ++volatileMessageBlockIndex)
+                                Int32 stringBlockIndex = 61;       // Each string block starts at a fixed offset and ends at its null terminator or at the end of the block.
+                                for (; response[stringBlockIndex] != 0 && stringBlockIndex <= 92; ++stringBlockIndex)
                                 {
                                     // Each byte is decoded as ASCII one at a time, so bytes above
                                     // 127 become '?'.
-                                    stringBuilder.Append(Encoding.ASCII.GetChars(response, volatileMessageBlockIndex, 1));
+                                    stringBuilder.Append(Encoding.ASCII.GetChars(response, stringBlockIndex, 1));
                                 }
                                 String ralmedexModelNumber = stringBuilder.ToString();
                                 stringBuilder.Clear();
 
-                                volatileMessageBlockIndex = 93;
-                                for (; response[volatileMessageBlockIndex] != 0 && volatileMessageBlockIndex <= 124; ++volatileMessageBlockIndex)
+                                stringBlockIndex = 93;
+                                for (; response[stringBlockIndex] != 0 && stringBlockIndex <= 124; ++stringBlockIndex)
                                 {
-                                    stringBuilder.Append(Encoding.ASCII.GetChars(response, volatileMessageBlockIndex, 1));
+                                    stringBuilder.Append(Encoding.ASCII.GetChars(response, stringBlockIndex, 1));
                                 }
                                 String ralmedexShortName = stringBuilder.ToString();
                                 stringBuilder.Clear();
 
-                                volatileMessageBlockIndex = 125;
+                                stringBlockIndex = 125;
                                 // The bound is tested before the byte here, because index 189
                                 // would be past the end of the buffer.
-                                for (; volatileMessageBlockIndex <= 188 && response[volatileMessageBlockIndex] != 0; ++volatileMessageBlockIndex)
+                                for (; stringBlockIndex <= 188 && response[stringBlockIndex] != 0; ++stringBlockIndex)
                                 {
-                                    stringBuilder.Append(Encoding.ASCII.GetChars(response, volatileMessageBlockIndex, 1));
+                                    stringBuilder.Append(Encoding.ASCII.GetChars(response, stringBlockIndex, 1));
                                 }
                                 String ralmedexDescription = stringBuilder.ToString();
 

@@ -50,17 +50,17 @@ namespace BravoLin.Utilities
 
         public static bool IsInSubnet(IPAddress address, IPAddress subnetMask, IPAddress networkBaseAddress)
         {
-            byte[] ipAdressBytes = address.GetAddressBytes();
+            byte[] ipAddressBytes = address.GetAddressBytes();
             byte[] subnetMaskBytes = subnetMask.GetAddressBytes();
-            byte[] broadcastAddressBytes = networkBaseAddress.GetAddressBytes();
+            byte[] networkBaseAddressBytes = networkBaseAddress.GetAddressBytes();
 
             // When the byte lengths differ, as with IPv4 mixed with IPv6, no comparison is made
             // and the result is true.
-            if (ipAdressBytes.Length == subnetMaskBytes.Length && subnetMaskBytes.Length == broadcastAddressBytes.Length)
+            if (ipAddressBytes.Length == subnetMaskBytes.Length && subnetMaskBytes.Length == networkBaseAddressBytes.Length)
             {
-                for (int i = 0; i < ipAdressBytes.Length; i++)
+                for (int i = 0; i < ipAddressBytes.Length; i++)
                 {
-                    if ((ipAdressBytes[i] & subnetMaskBytes[i]) != (broadcastAddressBytes[i] & subnetMaskBytes[i]))
+                    if ((ipAddressBytes[i] & subnetMaskBytes[i]) != (networkBaseAddressBytes[i] & subnetMaskBytes[i]))
                         return false;
                 }
             }

@@ -66,11 +66,11 @@ namespace BravoLin.ViewModels
             {
                 // Only the first IPv4 unicast address of the chosen interface is shown; IPv6
                 // addresses are skipped.
-                UnicastIPAddressInformation ipAddressInformtion = NIC.GetIPProperties().UnicastAddresses.FirstOrDefault(n => n.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
-                if (ipAddressInformtion != null)
+                UnicastIPAddressInformation ipAddressInformation = NIC.GetIPProperties().UnicastAddresses.FirstOrDefault(n => n.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+                if (ipAddressInformation != null)
                 {
-                    this.ThisPcIpAddress = ipAddressInformtion.Address;
-                    this.ThisPcSubnetMask = ipAddressInformtion.IPv4Mask;
+                    this.ThisPcIpAddress = ipAddressInformation.Address;
+                    this.ThisPcSubnetMask = ipAddressInformation.IPv4Mask;
                 }
 
                 GatewayIPAddressInformation gatewayAddressInformation = NIC.GetIPProperties().GatewayAddresses.FirstOrDefault(g => g.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
@@ -99,8 +99,8 @@ namespace BravoLin.ViewModels
                 this.IsInDebugMode = true;
 
                 // Changes the shared grid view model so the counters appear in the grid.
-                DevicesGridViewModel devicesGridverModel = App.GetService<DevicesGridViewModel>();
-                devicesGridverModel.MessageCountersAreVisible = true;
+                DevicesGridViewModel devicesGridViewModel = App.GetService<DevicesGridViewModel>();
+                devicesGridViewModel.MessageCountersAreVisible = true;
             }
         }
     }

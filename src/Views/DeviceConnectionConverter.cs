@@ -52,9 +52,9 @@ public class DeviceConnectionRecencyConverter : IValueConverter
     {
         var result = string.Empty;
 
-        if (value is Device.ConnectionRecencyEnum statusEnum)
+        if (value is Device.ConnectionRecencyEnum connectionRecency)
         {
-            result = statusEnum switch
+            result = connectionRecency switch
             {
                 Device.ConnectionRecencyEnum.None => "/Images/Label Blank.png",
                 Device.ConnectionRecencyEnum.New => "/Images/Label New.png",
