@@ -21,9 +21,7 @@ namespace BravoLin.Services
 
         public override void Activate()
         {
-            Func<IPEndPoint, byte[], Device> responseParsingFunction = ParseResponse;
-
-            base.Activate(responseParsingFunction);
+            base.Activate(ParseResponse);
         }
 
         public override void SendDiscoveryPollMessage()

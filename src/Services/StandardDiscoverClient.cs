@@ -182,13 +182,13 @@ namespace BravoLin.Services
                             {
                                 PhysicalAddress            macAddress           = new PhysicalAddress(response.Skip(13).Take(6).ToArray());
                                 // Only 1 means enabled; any other byte value is read as false.
-                                Boolean                    dhcpClientEnabled    = (response[19] == 1) ? true : false;
+                                Boolean                    dhcpClientEnabled    = response[19] == 1;
                                 IPAddressSortable          ipAddress            = new IPAddressSortable(new IPAddress(response.Skip(20).Take(4).ToArray()));
                                 IPAddressSortable          subnetMask           = new IPAddressSortable(new IPAddress(response.Skip(24).Take(4).ToArray()));
                                 IPAddressSortable          defaultGateway       = new IPAddressSortable(new IPAddress(response.Skip(28).Take(4).ToArray()));
                                 IPAddressSortable          dns1                 = new IPAddressSortable(new IPAddress(response.Skip(32).Take(4).ToArray()));
                                 IPAddressSortable          dns2                 = new IPAddressSortable(new IPAddress(response.Skip(36).Take(4).ToArray()));
-                                Boolean                    hasEmbeddedWebPage   = (response[40] == 1) ? true : false;
+                                Boolean                    hasEmbeddedWebPage   = response[40] == 1;
                                 UInt32                     ralmedexStatus            = BitConverter.ToUInt32(response, 41);
                                 // The serial is later padded to 10 digits, e.g. 42 becomes
                                 // "0000000042".
